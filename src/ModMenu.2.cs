@@ -5,17 +5,17 @@ using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
 using RoR2;
-using RoR2.UI;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.Networking;
-using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
-using Random = UnityEngine.Random;
 
 namespace RoR2ModMenu {
 public partial class ModMenu : BaseUnityPlugin
 {
+    // --- Items and Equipment (your own inventory) ---
+    void TabItems() => ItemsView(Master != null ? Master.inventory : null, ref itemSearch, 0);
+    void TabEquipment() => EquipView(Master != null ? Master.inventory : null, ref equipSearch, 1);
+
     // --- per-player menu ---
     void TabPlayers()
     {
@@ -74,7 +74,7 @@ public partial class ModMenu : BaseUnityPlugin
             v = SliderRowReset(T("Jump power x","Высота прыжка x","Висота стрибка x"), pm.jump, 0.5f, 5f, "0.0", 1f); ch |= (v != pm.jump); pm.jump = v;
             v = SliderRowReset(T("Armor +","Броня +","Броня +"), pm.armor, -100f, 1000f, "0", 0f);    ch |= (v != pm.armor); pm.armor = v;
             v = SliderRowReset(T("Crit chance +%","Шанс крита +%","Шанс крита +%"), pm.critChance, 0, 100, "0", 0); ch |= (v != pm.critChance); pm.critChance = v;
-            pm.critDmg = SliderRowReset(T("Crit damage x","Урон крита x","Шкода крита x"), pm.critDmg, 1f, 20f, "0.0", 1f);
+            v = SliderRowReset(T("Crit damage x","Урон крита x","Шкода крита x"), pm.critDmg, 1f, 20f, "0.0", 1f); ch |= (v != pm.critDmg); pm.critDmg = v;
 
             if (Btn(T("Reset all","Сбросить всё","Скинути все"), GUILayout.Width(220)))
             { pm.hp = pm.dmg = pm.spd = pm.atk = pm.jump = pm.critDmg = 1f; pm.armor = 0f; pm.critChance = 0f; ch = true; }
@@ -378,6 +378,71 @@ public partial class ModMenu : BaseUnityPlugin
         GUILayout.EndScrollView();
     }
 
+    // --- Music ---
+    void TabMusic()
+    {
+        if (tracks == null) { Dim(T("Catalog is loading...", "Каталог загружается...", "Каталог завантажується...")); return; }
+        GUILayout.BeginHorizontal();
+        if (Btn(T("Reset", "Сбросить", "Скинути"), GUILayout.Width(160))) ResetMusic();
+        Dim(T("Playing instead of the stage's music: ", "Вместо музыки локации: ", "Замість музики локації: ") + (musicOverride != null ? musicOverride.cachedName : "-"));
+        GUILayout.EndHorizontal();
+        musicSearch = SearchField(musicSearch);
+        ListView(2, Filter(tracks, musicSearch), 48f, (e, r) =>
+        {
+            RowHead(e, r, (e.sub + "  " + e.extra).Trim(), false, true);
+            if (GUI.Button(RowBtn(r), T("Play", "Играть", "Грати"), sBtnAccent)) PlayTrack(e);
+        });
+    }
+
+    // --- Binds ---
+    void TabBinds()
+    {
+        scrolls[10] = GUILayout.BeginScrollView(scrolls[10]);
+        Dim(T("Click a slot, then press a key. Escape cancels, Backspace clears the slot.",
+              "Нажмите на слот, затем клавишу. Escape - отмена, Backspace очищает слот.",
+              "Натисніть на слот, потім клавішу. Escape - скасування, Backspace очищає слот."));
+        if (pending != null)
+        {
+            var who = new List<string>();
+            if (pending.holders != "") who.Add(pending.holders);
+            if (pending.gameConflict) who.Add(T("the game's own controls", "управление самой игры", "керування самої гри"));
+            Section(pending.key + T(" is already used by: ", " уже используется: ", " вже використовується: ") + string.Join(", ", who));
+            GUILayout.BeginHorizontal();
+            if (BtnA(T("Assign", "Назначить", "Призначити"), GUILayout.Width(180))) AssignBind(pending);
+            if (Btn(T("Cancel", "Отмена", "Скасувати"), GUILayout.Width(180))) pending = null;
+            GUILayout.EndHorizontal();
+        }
+        for (int i = 0; i < binds.Count; i++)
+        {
+            var b = binds[i];
+            GUILayout.BeginHorizontal();
+            GUILayout.Label(BindName(b), sLabel, GUILayout.Width(260));
+            for (int s = 0; s < 2; s++)
+                if (GUILayout.Button(bindWait == i && bindWaitSlot == s ? T("Press a key...", "Нажмите клавишу...", "Натисніть клавішу...") : b.Get(s).ToString(), sBtn, GUILayout.Width(170)))
+                { bindWait = i; bindWaitSlot = s; pending = null; }
+            if (Btn(T("Reset", "Сброс", "Скинути"), GUILayout.Width(100))) { b.Set(0, b.d1); b.Set(1, b.d2); }
+            GUILayout.EndHorizontal();
+        }
+        GUILayout.EndScrollView();
+    }
+
+    // --- Settings ---
+    void TabSettings()
+    {
+        scrolls[11] = GUILayout.BeginScrollView(scrolls[11]);
+        Section(T("Theme", "Тема", "Тема"));
+        cfgTheme.Value = GUILayout.SelectionGrid(cfgTheme.Value, ThemeNames(), 5, sChip);
+        if (cfgTheme.Value == TSet - 1) cfgAccentHex.Value = HexField(T("Color", "Цвет", "Колір"), cfgAccentHex.Value);
+        if (cfgTheme.Value == TSet) { cfgGradAHex.Value = HexField(T("From", "От", "Від"), cfgGradAHex.Value); cfgGradBHex.Value = HexField(T("To", "До", "До"), cfgGradBHex.Value); }
+        // A hex that FromHex rejects leaves its fallback in force; this shows the accent in use.
+        Dim(T("Accent: ", "Акцент: ", "Акцент: ") + ToHex(cAccent));
+        Section(T("Background", "Фон", "Тло"));
+        cfgBgTheme.Value = GUILayout.SelectionGrid(cfgBgTheme.Value, BgNames(), 7, sChip);
+        if (cfgBgTheme.Value == 6) cfgBgHex.Value = HexField(T("Color", "Цвет", "Колір"), cfgBgHex.Value);
+        Section(T("Language", "Язык", "Мова"));
+        cfgLang.Value = GUILayout.SelectionGrid(cfgLang.Value, new[] { "English", "Русский", "Українська" }, 3, sChip);
+        GUILayout.EndScrollView();
+    }
 }
 
 }

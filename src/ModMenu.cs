@@ -9,12 +9,247 @@ using UnityEngine;
 using UnityEngine.Networking;
 using HarmonyLib;
 using Rewired;
-using RoR2.CharacterAI;
 
 namespace RoR2ModMenu
 {
+    [BepInPlugin("RoR2ModMenu", "Mod Menu", "1.0.0")]
     public partial class ModMenu : BaseUnityPlugin
    {
+        #region plug-in
+        const int TWorld = 10, TSet = 12;
+        static ModMenu inst;
+        ConfigEntry<int> cfgTheme, cfgBgTheme, cfgLang;
+        ConfigEntry<string> cfgAccentHex, cfgGradAHex, cfgGradBHex, cfgBgHex;
+        Action[] tabs;
+        bool open, catalogsBuilt, showAllBodies;
+        int tab, selPlayer, plSub, tpSub, spawnTeam = 2, count = 1, kickArmedId;
+        float kickArmedUntil, nextScan, fps, toastUntil;
+        string toast, plMoneyStr = "1000", itemSearch = "", equipSearch = "", plItemSearch = "", plEquipSearch = "", charSearch = "", sceneSearch = "", droneSearch = "", enemySearch = "", musicSearch = "";
+        readonly Vector2[] scrolls = new Vector2[18];
+        readonly float[] hpMul = { 1f, 1f, 1f, 1f }, dmgMul = { 1f, 1f, 1f, 1f };
+        float speedMul = 1f, atkSpeedMul = 1f, jumpMul = 1f;
+        readonly List<ScanItem> scan = new List<ScanItem>();
+        readonly List<PortalInfo> portals = new List<PortalInfo>();
+        TeleporterInteraction tpCache;
+        List<Entry> items, equips, survivors, allBodies, enemies, drones, scenes, tracks;
+        readonly Dictionary<string, Sprite> refCache = new Dictionary<string, Sprite>();
+        readonly Dictionary<List<Entry>, float> lockChecked = new Dictionary<List<Entry>, float>();
+        readonly Dictionary<CharacterMaster, PlayerMods> mods = new Dictionary<CharacterMaster, PlayerMods>();
+        MusicTrackDef musicOverride;
+        readonly List<Texture2D> texPool = new List<Texture2D>();
+        GUISkin skin;
+        Texture2D cursor;
+        string themeSig;
+        Color cAccent, cAccent2, cBg, cAccentHover, cPanel, cBtn, cBtnHover, cChip, cChipOn, cChipOnHover, cField, cFieldFocus, cTileInner, cRowA, cRowB;
+        static readonly Color cText = new Color(0.93f, 0.94f, 0.96f), cDim = new Color(0.62f, 0.64f, 0.70f), cOff = new Color(0.42f, 0.43f, 0.47f);
+        GUIStyle sWin, sLabel, sDim, sSection, sBtn, sBtnAccent, sBtnOff, sChip, sField, sRowA, sRowB, sTile, sToast, sFps;
+
+        CharacterMaster Master => LocalUserManager.GetFirstLocalUser()?.cachedMaster;
+        CharacterBody Body => Master != null ? Master.GetBody() : null;
+
+        void Awake()
+        {
+            inst = this;
+            cfgTheme = Config.Bind("Theme", "Theme", 0, "Accent theme 0-12 (11 custom color, 12 custom gradient)");
+            cfgAccentHex = Config.Bind("Theme", "AccentHex", ToHex(presetAccent[0]), "Custom accent color, RRGGBB");
+            cfgGradAHex = Config.Bind("Theme", "GradientAHex", ToHex(gradA[0]), "Custom gradient start, RRGGBB");
+            cfgGradBHex = Config.Bind("Theme", "GradientBHex", ToHex(gradB[0]), "Custom gradient end, RRGGBB");
+            cfgBgTheme = Config.Bind("Theme", "Background", 0, "Background 0-6 (6 custom)");
+            cfgBgHex = Config.Bind("Theme", "BackgroundHex", ToHex(bgPreset[0]), "Custom background, RRGGBB");
+            cfgLang = Config.Bind("General", "Language", 0, "0 English, 1 Russian, 2 Ukrainian");
+            BindActions();
+            tabs = new Action[] { TabItems, TabEquipment, TabPlayers, TabCharacter, TabStats, TabTeleport, TabDrones, TabSpawn, TabMusic, TabBinds, TabSettings };
+            new Harmony("RoR2ModMenu").Patch(AccessTools.Method(typeof(CharacterBody), nameof(CharacterBody.RecalculateStats)), postfix: new HarmonyMethod(typeof(ModMenu), nameof(RecalculateStatsPostfix)));
+            MusicController.pickTrackHook += PickTrack;
+        }
+
+        void Update()
+        {
+            BuildCatalogs();
+            BuildMusicCatalog();
+            fps = 1f / Time.unscaledDeltaTime;
+            RunBinds();
+            if (open && Time.unscaledTime >= nextScan) { nextScan = Time.unscaledTime + 1f; RefreshScan(); }
+            // God mode follows PlayerMods.god onto whatever body the player has now, so it lasts across respawns.
+            foreach (var kv in mods) { var b = kv.Key != null ? kv.Key.GetBody() : null; if (b != null) b.healthComponent.godMode = kv.Value.god; }
+        }
+
+        void OnGUI()
+        {
+            UpdateTheme();
+            if (skin == null) BuildStyles();
+            GUI.skin = skin;
+            if (toast != null && Time.unscaledTime < toastUntil) GUI.Label(new Rect(Screen.width / 2 - 250, 20, 500, 34), toast, sToast);
+            if (!open) return;
+            Cursor.lockState = CursorLockMode.None;
+            Cursor.visible = false;
+            GUILayout.BeginArea(new Rect(60, 60, 920, 680), sWin);
+            GUILayout.BeginHorizontal();
+            GUILayout.Label(T("Mod menu", "Мод-меню", "Мод-меню"), sSection);
+            GUILayout.FlexibleSpace();
+            if (sFps == null) sFps = Style(default, cAccent2, 12);
+            GUILayout.Label(fps.ToString("0") + " FPS", sFps);
+            GUILayout.EndHorizontal();
+            tab = GUILayout.SelectionGrid(tab, TabNames(), 6, sChip, GUILayout.Height(60));
+            GUILayout.Space(6);
+            tabs[tab]();
+            GUILayout.EndArea();
+            if (cursor == null) cursor = MakeCursor();
+            var m = Input.mousePosition;
+            GUI.DrawTexture(new Rect(m.x, Screen.height - m.y, cursor.width, cursor.height), cursor);
+        }
+
+        string[] TabNames() => new[] {
+            T("Items", "Предметы", "Предмети"), T("Equipment", "Снаряжение", "Спорядження"), T("Players", "Игроки", "Гравці"),
+            T("Character", "Персонаж", "Персонаж"), T("Stats", "Статы", "Стати"), T("Teleport", "Телепорт", "Телепорт"),
+            T("Drones", "Дроны", "Дрони"), T("Spawn", "Спавн", "Спавн"), T("Music", "Музыка", "Музика"),
+            T("Binds", "Клавиши", "Клавіші"), T("Settings", "Настройки", "Налаштування")
+        };
+
+        GUIStyle Style(Color bg, Color fg, int size = 14, Color hover = default)
+        {
+            var s = new GUIStyle { fontSize = size, alignment = TextAnchor.MiddleLeft, wordWrap = true };
+            if (bg.a > 0f) s.normal.background = Round(bg, 6, 16);
+            s.hover.background = hover.a > 0f ? Round(hover, 6, 16) : s.normal.background;
+            TextColor(s, fg);
+            return s;
+        }
+        void BuildStyles()
+        {
+            sWin = Style(cPanel, cText); sLabel = Style(default, cText); sDim = Style(default, cDim, 12); sSection = Style(default, cAccent2, 16);
+            sBtn = Style(cBtn, cText, 14, cBtnHover); sBtnAccent = Style(cAccent, Color.white, 14, cAccentHover); sBtnOff = Style(cChip, cOff);
+            sChip = Style(cChip, cText, 13, cBtnHover); sChip.onNormal.background = Round(cChipOn, 6, 16); sChip.onHover.background = Round(cChipOnHover, 6, 16);
+            sField = Style(cField, cText); sField.focused.background = Round(cFieldFocus, 6, 16);
+            sRowA = Style(cRowA, cText); sRowB = Style(cRowB, cText); sTile = Style(cTileInner, cText); sToast = Style(cAccent, Color.white, 15);
+            skin = new GUISkin { label = sLabel, button = sBtn, textField = sField, box = sWin };
+        }
+        #endregion
+
+        #region helpers
+        string T(string en, string ru, string uk) => cfgLang.Value == 1 ? ru : cfgLang.Value == 2 ? uk : en;
+        void Say(string s) { toast = s; toastUntil = Time.unscaledTime + 3f; Logger.LogInfo(s); }
+        void Dim(string s) => GUILayout.Label(s, sDim);
+        void Section(string s) { GUILayout.Space(6); GUILayout.Label(s, sSection); }
+        bool Btn(string t, params GUILayoutOption[] o) => GUILayout.Button(t, sBtn, o);
+        bool BtnA(string t, params GUILayoutOption[] o) => GUILayout.Button(t, sBtnAccent, o);
+        bool Sw(bool v, string t) => GUILayout.Toggle(v, t, sChip, GUILayout.Height(28));
+        float SliderRowReset(string label, float v, float min, float max, string fmt, float def)
+        {
+            GUILayout.BeginHorizontal();
+            GUILayout.Label(label + " " + v.ToString(fmt), sLabel, GUILayout.Width(190));
+            v = GUILayout.HorizontalSlider(v, min, max, GUILayout.Width(420));
+            if (Btn(T("Reset", "Сброс", "Скинути"), GUILayout.Width(90))) v = def;
+            GUILayout.EndHorizontal();
+            return v;
+        }
+        string SearchField(string s) { GUILayout.BeginHorizontal(); GUILayout.Label(T("Search", "Поиск", "Пошук"), sDim, GUILayout.Width(80)); s = GUILayout.TextField(s, sField, GUILayout.Height(28)); GUILayout.EndHorizontal(); return s; }
+        string HexField(string label, string v) { GUILayout.BeginHorizontal(); GUILayout.Label(label + " (RRGGBB)", sDim, GUILayout.Width(160)); v = GUILayout.TextField(v, sField, GUILayout.Width(120), GUILayout.Height(28)); GUILayout.EndHorizontal(); return v; }
+        static List<Entry> Filter(List<Entry> list, string s) { var q = (s ?? "").Trim().ToLowerInvariant(); return q == "" ? list : list.Where(e => e.search.Contains(q)).ToList(); }
+        void ListView(int slot, List<Entry> list, float rowH, Action<Entry, Rect> row)
+        {
+            scrolls[slot] = GUILayout.BeginScrollView(scrolls[slot]);
+            for (int i = 0; i < list.Count; i++)
+            {
+                var e = list[i];
+                var r = GUILayoutUtility.GetRect(0f, e.header ? 30f : rowH, GUILayout.ExpandWidth(true));
+                if (e.header) { GUI.contentColor = e.color; GUI.Label(r, e.name, sSection); GUI.contentColor = Color.white; continue; }
+                GUI.Box(r, "", i % 2 == 0 ? sRowA : sRowB);
+                row(e, r);
+            }
+            GUILayout.EndScrollView();
+        }
+        void RowHead(Entry e, Rect r, string sub, bool dim = false, bool noIcon = false)
+        {
+            float x = r.x + 8f;
+            if (!noIcon)
+            {
+                var ic = new Rect(x, r.y + 4f, r.height - 8f, r.height - 8f);
+                GUI.Box(ic, "", sTile);
+                if (e.tex != null) GUI.DrawTextureWithTexCoords(ic, e.tex, e.uv);
+                x += r.height;
+            }
+            GUI.contentColor = dim ? cOff : e.color.a > 0f ? e.color : Color.white;
+            GUI.Label(new Rect(x, r.y + 4f, 420f, 22f), e.name, sLabel);
+            GUI.contentColor = Color.white;
+            if (!string.IsNullOrEmpty(sub)) GUI.Label(new Rect(x, r.y + 24f, 420f, 20f), sub, sDim);
+        }
+        static Rect RowBtn(Rect r) => RowBtnAt(r, 0);
+        // 0 is the rightmost button, 1 the one left of it.
+        static Rect RowBtnAt(Rect r, int i) => new Rect(r.xMax - (i + 1) * 130f, r.y + (r.height - 30f) / 2f, 120f, 30f);
+        List<Entry> WithHeaders(List<Entry> list, Func<Entry, int> key, Func<int, string> title)
+        {
+            var r = new List<Entry>();
+            int last = int.MinValue;
+            foreach (var e in list)
+            {
+                int g = key(e);
+                if (g != last) { r.Add(new Entry { header = true, name = title(g), color = cAccent2 }); last = g; }
+                r.Add(e);
+            }
+            return r;
+        }
+        void CountRow()
+        {
+            GUILayout.BeginHorizontal();
+            GUILayout.Label(T("Count", "Количество", "Кількість"), sDim, GUILayout.Width(80));
+            foreach (var n in new[] { 1, 5, 10, 25 })
+                if (GUILayout.Toggle(count == n, n.ToString(), sChip, GUILayout.Width(56), GUILayout.Height(28))) count = n;
+            // Text that is not a whole number of at least 1 leaves the count as it was.
+            if (int.TryParse(GUILayout.TextField(count.ToString(), sField, GUILayout.Width(80), GUILayout.Height(28)), out var c) && c >= 1) count = c;
+            GUILayout.EndHorizontal();
+        }
+        static Entry ScanEntry(ScanItem s, bool colored)
+        {
+            var e = new Entry { name = s.name, data = s, sub = string.Join("   ", new[] { s.cost, s.content, s.dist.ToString("0") + " m" }.Where(x => x != "")) };
+            if (colored) e.color = s.color;
+            return e;
+        }
+        static void FillContent(ScanItem it, PickupIndex pi)
+        {
+            var pd = pi.isValid ? PickupCatalog.GetPickupDef(pi) : null;
+            if (pd == null) return;
+            it.content = Language.GetString(pd.nameToken);
+            it.color = pd.baseColor;
+            it.group = TierGroup(pd.itemTier);
+        }
+        static string TrackLength(MusicTrackDef d) => d.length > 0f ? (int)d.length / 60 + ":" + ((int)d.length % 60).ToString("00") : "";
+        static string PlayerName(PlayerCharacterMasterController p) => p.networkUser != null ? p.networkUser.userName : p.master.name;
+        PlayerMods ModsFor(CharacterMaster m) { if (!mods.TryGetValue(m, out var pm)) mods[m] = pm = new PlayerMods(); return pm; }
+        string ExpansionLock(Entry e) => LockReason(e.prefab, null);
+        void ItemsView(Inventory inv, ref string search, int slot)
+        {
+            if (items == null || inv == null) { Dim(T("Catalog is loading...", "Каталог загружается...", "Каталог завантажується...")); return; }
+            search = SearchField(search);
+            CountRow();
+            string[] tiers = { T("Common (white)", "Обычные (белые)", "Звичайні (білі)"), T("Uncommon (green)", "Необычные (зелёные)", "Незвичайні (зелені)"),
+                T("Legendary (red)", "Легендарные (красные)", "Легендарні (червоні)"), T("Boss (yellow)", "Босс (жёлтые)", "Бос (жовті)"),
+                T("Lunar (blue)", "Лунные (синие)", "Місячні (сині)"), T("Void (purple)", "Пустота (фиолетовые)", "Порожнеча (фіолетові)"), T("Other", "Прочие", "Інші") };
+            ListView(slot, WithHeaders(Filter(items, search), e => e.group, g => tiers[g]), 48f, (e, r) =>
+            {
+                var d = (ItemDef)e.data;
+                int have = inv.GetItemCount(d.itemIndex);
+                RowHead(e, r, T("Owned: ", "Есть: ", "Є: ") + have);
+                if (GUI.Button(RowBtnAt(r, 1), T("Give", "Дать", "Дати"), sBtnAccent)) { inv.GiveItem(d.itemIndex, count); Say(T("Given: ", "Выдано: ", "Видано: ") + e.name + " x" + count); }
+                // Removes no further than zero.
+                if (GUI.Button(RowBtnAt(r, 0), T("Remove", "Убрать", "Прибрати"), sBtn)) inv.RemoveItem(d.itemIndex, Math.Min(count, have));
+            });
+        }
+        void EquipView(Inventory inv, ref string search, int slot)
+        {
+            if (equips == null || inv == null) { Dim(T("Catalog is loading...", "Каталог загружается...", "Каталог завантажується...")); return; }
+            var cur = EquipmentCatalog.GetEquipmentDef(inv.currentEquipmentIndex);
+            Dim(T("Current: ", "Сейчас: ", "Зараз: ") + (cur != null ? Language.GetString(cur.nameToken) : T("none", "нет", "немає")));
+            search = SearchField(search);
+            string[] groups = { T("Equipment", "Снаряжение", "Спорядження"), T("Lunar equipment", "Лунное снаряжение", "Місячне спорядження"), T("Boss and other", "Боссы и прочее", "Боси та інше") };
+            ListView(slot, WithHeaders(Filter(equips, search), e => e.group, g => groups[g]), 48f, (e, r) =>
+            {
+                var d = (EquipmentDef)e.data;
+                RowHead(e, r, d == cur ? T("equipped", "надето", "вдягнено") : "");
+                if (GUI.Button(RowBtn(r), T("Set", "Выбрать", "Обрати"), sBtnAccent)) { inv.SetEquipmentIndex(d.equipmentIndex); Say(T("Equipment: ", "Снаряжение: ", "Спорядження: ") + e.name); }
+            });
+        }
+        #endregion
+
         #region scanning
         void RefreshScan()
         {
@@ -587,5 +822,81 @@ namespace RoR2ModMenu
             s.onNormal.textColor = c; s.onHover.textColor = c; s.onActive.textColor = c; s.onFocused.textColor = c;
         }
         #endregion
+
+        #region actions
+        void HealPlayer(CharacterMaster m) { var b = m != null ? m.GetBody() : null; if (b == null) return; b.healthComponent.HealFraction(1f); Say(T("Healed", "Вылечен", "Вилікувано")); }
+        // Only a player without a living body gets one, next to you.
+        void RevivePlayer(CharacterMaster m) { if (m.GetBody() != null) return; m.Respawn(Body != null ? Body.corePosition + Vector3.up : Vector3.zero, Quaternion.identity); Say(T("Revived", "Воскрешён", "Воскрешено")); }
+        void KillPlayer(CharacterMaster m) { var b = m.GetBody(); if (b == null) return; b.healthComponent.Suicide(); Say(T("Killed", "Убит", "Вбито")); }
+        void ClearInventory(Inventory inv)
+        {
+            foreach (var d in ItemCatalog.allItemDefs) inv.RemoveItem(d.itemIndex, inv.GetItemCount(d.itemIndex));
+            inv.SetEquipmentIndex(EquipmentIndex.None);
+            Say(T("Inventory cleared", "Инвентарь очищен", "Інвентар очищено"));
+        }
+        void KickPlayer(PlayerCharacterMasterController p) { var n = PlayerName(p); p.networkUser.connectionToClient.Disconnect(); Say(T("Kicked: ", "Кикнут: ", "Кікнуто: ") + n); }
+        void TeleportMe(Vector3 pos, string what) { var b = Body; if (b == null) return; TeleportHelper.TeleportBody(b, pos); Say(T("Teleported: ", "Телепорт: ", "Телепорт: ") + what); }
+        // The master keeps its inventory and money; only the body is replaced, where the old one stood.
+        void SwitchCharacter(Entry e)
+        {
+            var m = Master;
+            if (m == null) return;
+            var b = m.GetBody();
+            m.bodyPrefab = e.prefab;
+            if (b != null) m.Respawn(b.transform.position, Quaternion.identity);
+            Say(T("Playing as ", "Играете за ", "Граєте за ") + e.name);
+        }
+        TeleporterInteraction FindTeleporter() { if (tpCache == null) tpCache = FindTeleporterNow(); return tpCache; }
+        static TeleporterInteraction FindTeleporterNow() => TeleporterInteraction.instance;
+        void TeleportToTeleporter() { var t = FindTeleporter(); if (t != null) TeleportMe(t.transform.position + Vector3.up * 2f, T("teleporter", "телепортер", "телепорт")); }
+        void RefreshPortals(Vector3 me)
+        {
+            portals.Clear();
+            foreach (var x in InstanceTracker.GetInstancesList<SceneExitController>())
+                if (x != null) portals.Add(new PortalInfo { go = x.gameObject, name = x.destinationScene != null ? Language.GetString(x.destinationScene.nameToken) : x.name, dist = Vector3.Distance(me, x.transform.position) });
+            portals.Sort((a, b) => a.dist.CompareTo(b.dist));
+        }
+        void TeleportToPortal(PortalInfo p) { if (p.go != null) TeleportMe(p.go.transform.position + Vector3.up, p.name); }
+        void GoToStage(Entry e) { if (Run.instance == null) return; Run.instance.AdvanceStage((SceneDef)e.data); Say(T("Stage: ", "Локация: ", "Локація: ") + e.name); }
+        // Spawns at the aim ray's hit, else 10 m ahead; with follow, you lead them.
+        void Summon(GameObject prefab, TeamIndex team, bool follow, int n, string name)
+        {
+            var me = Body;
+            if (me == null || prefab == null) return;
+            var ib = me.inputBank;
+            var pos = Physics.Raycast(ib.aimOrigin, ib.aimDirection, out var hit, 1000f) ? hit.point : ib.aimOrigin + ib.aimDirection * 10f;
+            for (int i = 0; i < n; i++)
+                new MasterSummon { masterPrefab = prefab, position = pos, rotation = Quaternion.identity, teamIndexOverride = team, summonerBodyObject = follow ? me.gameObject : null }.Perform();
+            Say(T("Spawned: ", "Создано: ", "Створено: ") + name + " x" + n);
+        }
+        void ApplyAll() { foreach (var b in CharacterBody.readOnlyInstancesList) b.RecalculateStats(); }
+        static void RecalculateStatsPostfix(CharacterBody __instance) { if (inst != null) inst.ApplyStats(__instance); }
+        void ApplyStats(CharacterBody b)
+        {
+            // Categories in CatNames order: 0 Player, 1 Allies, 2 Enemies, 3 Bosses.
+            int c = b.isPlayerControlled ? 0 : b.teamComponent.teamIndex == TeamIndex.Player ? 1 : b.isBoss ? 3 : 2;
+            b.maxHealth *= hpMul[c];
+            b.damage *= dmgMul[c];
+            if (c == 0) { b.moveSpeed *= speedMul; b.attackSpeed *= atkSpeedMul; b.jumpPower *= jumpMul; }
+            if (b.master == null || !mods.TryGetValue(b.master, out var pm)) return;
+            b.maxHealth *= pm.hp; b.damage *= pm.dmg; b.moveSpeed *= pm.spd; b.attackSpeed *= pm.atk; b.jumpPower *= pm.jump;
+            b.armor += pm.armor; b.crit += pm.critChance; b.critMultiplier *= pm.critDmg;
+        }
+        #endregion
     }
+
+    internal class Entry
+    {
+        public string name, sub = "", extra = "", search = "", lockWhy;
+        public Color color;
+        public int group;
+        public object data;
+        public GameObject prefab;
+        public Texture tex;
+        public Rect uv = new Rect(0, 0, 1, 1);
+        public bool header;
+    }
+    internal class ScanItem { public GameObject go; public int kind, group = -1; public string name, cost = "", content = ""; public Vector3 pos; public float dist; public Color color; }
+    internal class PortalInfo { public GameObject go; public string name; public float dist; }
+    internal class PlayerMods { public float hp = 1f, dmg = 1f, spd = 1f, atk = 1f, jump = 1f, armor, critChance, critDmg = 1f; public bool god; }
 }
