@@ -157,8 +157,11 @@ namespace Example
                 case "": return "";
                 default: return line.StartsWith("#") ? "" : "unknown command: " + line + "\n";
             }
+            // The input's frame, then one more, so that what the game does each frame has answered it.
             Engine.Frame();
-            return w[0] == "click" && !Engine.clicked ? "nothing to click: " + arg + "\n" : "";
+            bool hit = Engine.clicked;
+            Engine.Frame();
+            return w[0] == "click" && !hit && !Engine.clicked ? "nothing to click: " + arg + "\n" : "";
         }
 
         string State()
