@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using BepInEx.Configuration;
@@ -87,9 +86,8 @@ namespace BepInEx.Configuration
     {
         readonly ConfigFile file;
         T value;
-        public T DefaultValue { get; }
         internal ConfigEntry(ConfigFile file, string section, string key, T def, string description)
-        { this.file = file; Section = section; Key = key; DefaultValue = value = def; Description = description; }
+        { this.file = file; Section = section; Key = key; value = def; Description = description; }
         public T Value { get => value; set { if (Equals(this.value, value)) return; this.value = value; file.Save(); } }
         static readonly TypeConverter conv = TypeDescriptor.GetConverter(typeof(T));
         internal override string Text

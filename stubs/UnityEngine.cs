@@ -155,7 +155,6 @@ namespace UnityEngine
         public static float Repeat(float t, float l) => Clamp(t - (float)Math.Floor(t / l) * l, 0f, l);
         public static float PingPong(float t, float l) { t = Repeat(t, l * 2f); return l - Math.Abs(t - l); }
         public static float Max(float a, float b) => Math.Max(a, b);
-        public static float Min(float a, float b) => Math.Min(a, b);
     }
     public static class Time
     {
@@ -181,7 +180,7 @@ namespace UnityEngine
     public enum FilterMode { Point, Bilinear }
     public enum TextureWrapMode { Repeat, Clamp }
     public enum TextureFormat { RGBA32 = 4 }
-    public enum TextAnchor { MiddleLeft = 3, MiddleCenter = 4 }
+    public enum TextAnchor { MiddleLeft = 3 }
 
     public class Texture : Object { public int width, height; public FilterMode filterMode; public TextureWrapMode wrapMode; }
     public class Texture2D : Texture
@@ -189,7 +188,6 @@ namespace UnityEngine
         readonly Color[] px;
         public Texture2D(int w, int h, TextureFormat format, bool mipChain) { width = w; height = h; px = new Color[w * h]; }
         public void SetPixel(int x, int y, Color c) => px[y * width + x] = c;
-        public Color GetPixel(int x, int y) => px[y * width + x];
         public void Apply() { }
     }
     public class Sprite : Object { public Texture2D texture; public Rect textureRect; }
