@@ -432,8 +432,8 @@ public partial class ModMenu : BaseUnityPlugin
         scrolls[11] = GUILayout.BeginScrollView(scrolls[11]);
         Section(T("Theme", "Тема", "Тема"));
         cfgTheme.Value = GUILayout.SelectionGrid(cfgTheme.Value, ThemeNames(), 5, sChip);
-        if (cfgTheme.Value == TSet - 1) cfgAccentHex.Value = HexField(T("Color", "Цвет", "Колір"), cfgAccentHex.Value);
-        if (cfgTheme.Value == TSet) { cfgGradAHex.Value = HexField(T("From", "От", "Від"), cfgGradAHex.Value); cfgGradBHex.Value = HexField(T("To", "До", "До"), cfgGradBHex.Value); }
+        if (cfgTheme.Value == TCustomGradient - 1) cfgAccentHex.Value = HexField(T("Color", "Цвет", "Колір"), cfgAccentHex.Value);
+        if (cfgTheme.Value == TCustomGradient) { cfgGradAHex.Value = HexField(T("From", "От", "Від"), cfgGradAHex.Value); cfgGradBHex.Value = HexField(T("To", "До", "До"), cfgGradBHex.Value); }
         // A hex that FromHex rejects leaves its fallback in force; this shows the accent in use.
         Dim(T("Accent: ", "Акцент: ", "Акцент: ") + ToHex(cAccent));
         Section(T("Background", "Фон", "Тло"));

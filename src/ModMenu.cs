@@ -16,7 +16,7 @@ namespace RoR2ModMenu
     public partial class ModMenu : BaseUnityPlugin
    {
         #region plug-in
-        const int TWorld = 10, TSet = 12;
+        const int TLastGradient = 10, TCustomGradient = 12;
         static ModMenu inst;
         ConfigEntry<int> cfgTheme, cfgBgTheme, cfgLang;
         ConfigEntry<string> cfgAccentHex, cfgGradAHex, cfgGradBHex, cfgBgHex;
@@ -662,7 +662,7 @@ namespace RoR2ModMenu
         void UpdateTheme()
         {
             float t = Time.unscaledTime;
-            int ti = Mathf.Clamp(cfgTheme.Value, 0, TSet);
+            int ti = Mathf.Clamp(cfgTheme.Value, 0, TCustomGradient);
             Color baseAcc, baseAcc2;
             if (ti <= 6)
             {
@@ -679,12 +679,12 @@ namespace RoR2ModMenu
                 baseAcc = Color.HSVToRGB(h, 0.65f, 1f);
                 baseAcc2 = Color.HSVToRGB(Mathf.Repeat(h + 0.14f, 1f), 0.65f, 1f);
             }
-            else if (ti <= TWorld || ti == TSet)
+            else if (ti <= TLastGradient || ti == TCustomGradient)
             {
                 // The custom gradient falls back to the first preset gradient's colours when its
                 // hex is invalid.
-                Color a = ti == TSet ? FromHex(cfgGradAHex.Value, gradA[0]) : gradA[ti - 8];
-                Color b = ti == TSet ? FromHex(cfgGradBHex.Value, gradB[0]) : gradB[ti - 8];
+                Color a = ti == TCustomGradient ? FromHex(cfgGradAHex.Value, gradA[0]) : gradA[ti - 8];
+                Color b = ti == TCustomGradient ? FromHex(cfgGradBHex.Value, gradB[0]) : gradB[ti - 8];
                 // PingPong runs 0 to 1 in 4 s and back. Snapping to 60 steps caps changes at about
                 // 15 per second, which bounds how often textures are destroyed and remade.
                 float k = Mathf.Round(Mathf.PingPong(t * 0.25f, 1f) * 60f) / 60f;
