@@ -254,8 +254,8 @@ namespace RoR2ModMenu
         void RefreshScan()
         {
             scan.Clear();
-            var cam = Body;
-            var me = cam != null ? cam.corePosition : Vector3.zero;
+            var body = Body;
+            var me = body != null ? body.corePosition : Vector3.zero;
             foreach (var p in InstanceTracker.GetInstancesList<PurchaseInteraction>())
             {
                 if (p == null) continue;
@@ -269,8 +269,8 @@ namespace RoR2ModMenu
                 it.cost = p.cost > 0 ? (p.costType == CostTypeIndex.Money ? "$" + p.cost : p.cost + " " + p.costType) : "";
                 var chest = p.GetComponent<ChestBehavior>();
                 if (chest != null) FillContent(it, chest.dropPickup);
-                var term2 = p.GetComponent<ShopTerminalBehavior>();
-                if (term2 != null) FillContent(it, term2.CurrentPickupIndex());
+                var shop = p.GetComponent<ShopTerminalBehavior>();
+                if (shop != null) FillContent(it, shop.CurrentPickupIndex());
                 it.dist = Vector3.Distance(me, it.pos);
                 scan.Add(it);
             }
