@@ -52,9 +52,9 @@ public partial class ModMenu : BaseUnityPlugin
         plSub = GUILayout.Toolbar(plSub, sub, sChip, GUILayout.Height(28));
         GUILayout.Space(4);
 
-        // Items and Equipment return before the scroll view at 55 opens, so no EndScrollView is
-        // owed on those paths. Any early return added after 55 must call EndScrollView first, as
-        // 73 and 131 do.
+        // Items and Equipment return before the scroll view below opens, so no EndScrollView is
+        // owed on those paths. Any early return added after it must call EndScrollView first, as
+        // the Stats branch and the end of the overview do.
         if (plSub == 1) { ItemsView(cm.inventory, ref plItemSearch, 14); return; }
         if (plSub == 2) { EquipView(cm.inventory, ref plEquipSearch, 15); return; }
         // Each list uses its own scrolls slot (here 16; 14 and 15 for items and equipment) so that
@@ -137,7 +137,7 @@ public partial class ModMenu : BaseUnityPlugin
         // Body is the host's own body. It is the destination for "Bring player to me".
         var tgt = Body;
         // The current GUI.enabled is saved so the disabled state only covers the two teleport
-        // buttons and is restored at 129.
+        // buttons and is restored after them.
         bool en = GUI.enabled;
         // Both teleports are greyed out on the host's own row, and when either body is missing
         // (for example while dead).
