@@ -364,9 +364,8 @@ public partial class ModMenu : BaseUnityPlugin
             GUILayout.BeginHorizontal(); GUILayout.Space(190);
             // A preset sets health and damage together for that category, so x5 makes both 5.
             float[] pre = { 1f, 2f, 5f, 10f, 50f, 100f };
-            foreach (var pv in pre)
+            foreach (var x in pre)
             {
-                float x = pv;
                 if (GUILayout.Button("x" + x, sChip, GUILayout.Width(64), GUILayout.Height(28))) { hpMul[c] = x; dmgMul[c] = x; ch = true; }
             }
             GUILayout.EndHorizontal();
